@@ -200,7 +200,7 @@ namespace countdown
             root = myXmlDocument.CreateElement("xml");
             myXmlDocument.AppendChild(root);
             XmlNode Issucess = myXmlDocument.CreateElement("ISSUCCESS");
-            if (dt.TableName == "false")
+            if (dt.TableName == "error")
             {
                 Issucess.InnerText = "false";
             }
@@ -210,7 +210,7 @@ namespace countdown
             }
             root.AppendChild(Issucess);
             XmlElement errorinfo = myXmlDocument.CreateElement("ERRORINFO");
-            if (dt.TableName == "false")
+            if (dt.TableName == "error")
             {
                 errorinfo.InnerText = dt.Rows[0]["ErrorSql"].ToString() + "||" + dt.Rows[0]["Error"].ToString();
             }
@@ -219,7 +219,7 @@ namespace countdown
             root.AppendChild(resultnode);
             XmlElement resultsets = myXmlDocument.CreateElement("RESULT");
             resultnode.AppendChild(resultsets);
-            if (dt.TableName != "false")
+            if (dt.TableName != "error")
             {
                 foreach (DataRow dr in dt.Rows)
                 {

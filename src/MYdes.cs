@@ -8,8 +8,8 @@ namespace countdown
 {
     public sealed class MYdes
     {
-        private string iv = "";
-        private string key = "";
+        private string iv = "zjkmdbIV";
+        private string key = "countdwn";
 
         public string IV
         {
