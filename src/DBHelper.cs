@@ -90,34 +90,38 @@ namespace countdown
                     mycmd.Transaction = mytran;
                     for (int i = 0; i < updateString.Length; i++)
                     {
+                        if (String.IsNullOrWhiteSpace(updateString[i])) continue;
                         Ustring = updateString[i];
                         if (Ustring != null)
                         {
                             mycmd.CommandText = Ustring;
                             mycmd.Connection = mycon;
-                            if (Ustring.TrimStart(new char[0]).Substring(0, 6).ToLower() == "select")
+                            if (Ustring.TrimStart(new char[0]).ToLower().StartsWith("select"))
                             {
                                 myda.SelectCommand = mycmd;
                             }
-                            if (Ustring.TrimStart(new char[0]).Substring(0, 6).ToLower() != "select")
+                            if (!Ustring.TrimStart(new char[0]).ToLower().StartsWith("select"))
                             {
                                 mycmd.ExecuteNonQuery();
                             }
                         }
                     }
-                    mytran.Commit();
                     DataTable ddt = new DataTable();
                     ddt.TableName = "ok";
-                    if (Ustring != null && Ustring.TrimStart(new char[0]).Substring(0, 6).ToLower() == "select")
+                    if (Ustring != null && Ustring.TrimStart(new char[0]).ToLower().StartsWith("select"))
                     {
                         myda.Fill(ddt);
                     }
+                    mytran.Commit();
                     ddt.TableName = "ok";
                     return ddt;
                 }
                 catch (Exception upexp)
                 {
-                    mytran.Rollback();
+                    if (mytran != null)
+                    {
+                        mytran.Rollback();
+                    }
                     DataTable dt = new DataTable();
                     dt.Columns.Add("UPDATE");
                     dt.Columns.Add("ERRORSQL");

@@ -1,5 +1,7 @@
 using System;
 using System.Data;
+using System.IO;
+using System.Windows.Forms;
 using System.Xml;
 using countdown;
 using Xunit;
@@ -55,6 +57,27 @@ public class DBHelperTests
         Assert.Equal("insert into missing_table values(1)", error.Rows[0]["ERRORSQL"]);
         Assert.Contains("missing_table", (string)error.Rows[0]["UPDATE"]);
         Assert.Equal(2, DBHelper.WData("select * from " + table).Rows.Count);
+
+        Assert.Equal("error", DBHelper.WUpdate(new[] { "delete from " + table, "select * from missing_table" }).TableName);
+        Assert.Equal(2, DBHelper.WData("select * from " + table).Rows.Count);
+    }
+
+    [Fact]
+    public void WUpdateGivesAnErrorTableWhenTheDatabaseWillNotOpen()
+    {
+        string file = Path.Combine(Application.StartupPath, "app_data", "zjk.mdb");
+        bool existed = File.Exists(file);
+        if (existed) File.Move(file, file + ".aside");
+        Directory.CreateDirectory(file);
+        try
+        {
+            Assert.Equal("error", DBHelper.WUpdate(new[] { "select 1" }).TableName);
+        }
+        finally
+        {
+            Directory.Delete(file);
+            if (existed) File.Move(file + ".aside", file);
+        }
     }
 
     [Fact]
@@ -62,7 +85,7 @@ public class DBHelperTests
     {
         var des = new MYdes();
         string batch = DBHelper.DTUpdate(des.Encrypt(
-            "create table " + table + "(a int, b text);insert into " + table + " values(1, 'x');select * from " + table));
+            "create table " + table + "(a int, b text);insert into " + table + " values(1, 'x');select * from " + table + ";\n"));
         DataTable updated = DBHelper.DeserializeDataTable(batch);
         Assert.Equal("ok", updated.TableName);
         Assert.Equal("x", updated.Rows[0]["b"]);
