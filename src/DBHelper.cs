@@ -12,7 +12,6 @@ namespace countdown
     public class DBHelper
     {
         public DBHelper()
-            : base()
         {
         }
 
@@ -42,11 +41,10 @@ namespace countdown
             catch (Exception e)
             {
                 DataTable dt = new DataTable();
-                dt.TableName = "false";
                 dt.Columns.Add("Error");
                 dt.Columns.Add("ErrorSql");
                 DataRow dtr = dt.NewRow();
-                dtr["Error"] = e.Message.ToString();
+                dtr["Error"] = e.Message;
                 dtr["ErrorSql"] = QueryString;
                 dt.Rows.Add(dtr);
                 dt.TableName = "error";
@@ -96,11 +94,11 @@ namespace countdown
                         {
                             mycmd.CommandText = Ustring;
                             mycmd.Connection = mycon;
-                            if (Ustring.TrimStart(new char[0]).ToLower().StartsWith("select"))
+                            if (Ustring.TrimStart().ToLower().StartsWith("select"))
                             {
                                 myda.SelectCommand = mycmd;
                             }
-                            if (!Ustring.TrimStart(new char[0]).ToLower().StartsWith("select"))
+                            if (!Ustring.TrimStart().ToLower().StartsWith("select"))
                             {
                                 mycmd.ExecuteNonQuery();
                             }
@@ -108,12 +106,11 @@ namespace countdown
                     }
                     DataTable ddt = new DataTable();
                     ddt.TableName = "ok";
-                    if (Ustring != null && Ustring.TrimStart(new char[0]).ToLower().StartsWith("select"))
+                    if (Ustring != null && Ustring.TrimStart().ToLower().StartsWith("select"))
                     {
                         myda.Fill(ddt);
                     }
                     mytran.Commit();
-                    ddt.TableName = "ok";
                     return ddt;
                 }
                 catch (Exception upexp)
@@ -231,13 +228,13 @@ namespace countdown
                     resultsets.AppendChild(resultrow);
                     foreach (DataColumn dc in dt.Columns)
                     {
-                        XmlElement xResult = myXmlDocument.CreateElement(dc.ColumnName.ToString());
+                        XmlElement xResult = myXmlDocument.CreateElement(dc.ColumnName);
                         xResult.InnerText = dr[dc].ToString();
                         resultrow.AppendChild(xResult);
                     }
                 }
             }
-            return myXmlDocument.InnerXml.ToString();
+            return myXmlDocument.InnerXml;
         }
     }
 }
