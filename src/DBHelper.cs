@@ -159,8 +159,8 @@ namespace countdown
         public static string DTWData(string QueryString)
         {
             MYdes des = new MYdes();
-            string QuertyStrings = des.Decrypt(QueryString);
-            return SerializeDataTableXml(WData(QuertyStrings));
+            string DecryptedQuery = des.Decrypt(QueryString);
+            return SerializeDataTableXml(WData(DecryptedQuery));
         }
 
         public static string DTUpdate(string updateString)
@@ -200,16 +200,16 @@ namespace countdown
             myXmlDocument.AppendChild(xmldecl);
             root = myXmlDocument.CreateElement("xml");
             myXmlDocument.AppendChild(root);
-            XmlNode Issucess = myXmlDocument.CreateElement("ISSUCCESS");
+            XmlNode IsSuccess = myXmlDocument.CreateElement("ISSUCCESS");
             if (dt.TableName == "error")
             {
-                Issucess.InnerText = "false";
+                IsSuccess.InnerText = "false";
             }
             else
             {
-                Issucess.InnerText = "true";
+                IsSuccess.InnerText = "true";
             }
-            root.AppendChild(Issucess);
+            root.AppendChild(IsSuccess);
             XmlElement errorinfo = myXmlDocument.CreateElement("ERRORINFO");
             if (dt.TableName == "error")
             {
